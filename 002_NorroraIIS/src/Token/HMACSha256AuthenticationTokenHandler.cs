@@ -1,0 +1,100 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Norrora.IIS.Token
+{
+
+    /// <summary>
+    /// Token format is base64(payload)|timestamp|base64(HMAC-SHA256 of the first two parts joined
+    /// by the delimiter).
+    /// </summary>
+    public class HMACSha256AuthenticationTokenHandler : IAuthenticationTokenHandler
+    {
+        public string Key
+        {
+            get => Encoding.UTF8.GetString(keyInBytes);
+            set
+            {
+                keyInBytes = Encoding.UTF8.GetBytes(value);
+            }
+        }
+
+        public ITokenLifeTimeManager TokenLifeTimeManager { get; set; }
+
+        public char Delimiter { get; set; } = '|';
+
+        /// <summary>
+        /// One zero byte until Key is set.
+        /// </summary>
+        private byte[] keyInBytes = new byte[1];
+
+        public string createTokenForPayload(string input)
+        {
+
+            string payloadInBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(input));
+
+            string cleanTicket = string.Format("{0}{1}{2}", payloadInBase64, Delimiter, TokenLifeTimeManager.getForNewCookie());
+
+            string mac = computeMAC(cleanTicket);
+
+            return string.Format("{0}{1}{2}", cleanTicket, Delimiter, mac);
+        }
+
+        private string computeMAC(string cleanInput)
+        {
+            HMACSHA256 hmac = new HMACSHA256(keyInBytes);
+            byte[] hashMessage = stringToBytesArray(cleanInput);
+            return bytesToBase64String(hmac.ComputeHash(hashMessage));
+        }
+
+        private string bytesToBase64String(byte[] vs)
+        {
+            return Convert.ToBase64String(vs);
+        }
+
+        private static byte[] stringToBytesArray(string cleanCookieValue)
+        {
+            return Encoding.UTF8.GetBytes(cleanCookieValue);
+        }
+
+        /// <summary>
+        /// Checks run in order: format, then signature, then age, so an expired token is reported
+        /// only after its signature verifies.
+        /// </summary>
+        public string getPayload(string token)
+        {
+            if (token == null)
+            {
+                throw new Norrora.RDWeb.IIS.Token.InvalidToken("Token is null");
+            }
+
+            // Base64 never produces '|', but changing Delimiter to a base64 character would break
+            // splitting.
+            string[] separated = token.Split(Delimiter);
+
+            if (separated.Length != 3)
+            {
+                throw new Norrora.RDWeb.IIS.Token.InvalidToken("Token format is invalid");
+            }
+
+
+            var first = separated[0];
+            var second = separated[1];
+            var third = separated[2];
+
+            // Plain string comparison of base64 MACs.
+            if (computeMAC(first + Delimiter + second) != third)
+            {
+                throw new Norrora.RDWeb.IIS.Token.InvalidToken("Token content and signature does not match");
+            }
+
+            if (!TokenLifeTimeManager.isValid(second))
+            {
+                throw new ExpiredToken();
+            }
+            return Encoding.UTF8.GetString(Convert.FromBase64String(first));
+        }
+
+    }
+}

@@ -1,0 +1,121 @@
+using Norrora.OWA.HttpContext;
+using Norrora.IIS;
+using System;
+using System.Web;
+using Norrora.IIS.Logging;
+
+namespace Norrora.OWA
+{
+    public class OWAModule : IHttpModule
+    {
+        public int Id { get; private set; }
+
+        private static log4net.ILog log;
+
+        static OWAModule()
+        {
+            LogginSystemConfigurator.ConfigureOnce(ExchangeConnectorConstants.BASE_REGISTRY_PATH);
+            log = log4net.LogManager.GetLogger(typeof(OWAModule));
+        }
+
+        public OWAModule()
+        {
+        }
+
+        public void Dispose()
+        {
+            log.DebugFormat("Disposing module Norrora OWA with id {0}", Id);
+        }
+
+        public void Init(HttpApplication context)
+        {
+            log.DebugFormat("Initialising Norrora OWA v{1} connector module on server: {0} (module id: {2})", context.Server.MachineName, GetType().Assembly.GetName().Version, Id);
+            this.Id = Id + 1;
+            context.PostAuthenticateRequest += loginHandler;
+			context.PreRequestHandlerExecute += logoutHandler;
+		}
+
+		private void logoutHandler(object sender, EventArgs e)
+		{
+			try
+			{
+				var norroraExchangeLoginHandler = new NorroraExchangeLoginHandler(ExchangeAppType.OWA);
+				var context = new HttpContextWrapper(((HttpApplication)sender).Context);
+				setupLoggingContext(context);
+				if (isLogoutRequest(context) && IsNotHealthCheckMailBox(context))
+				{
+					log.Debug("This is logout request processing it...");
+					var norroraState = norroraExchangeLoginHandler.NorroraStateFactory.create(context);
+					norroraState.logOutFromNorrora();
+					log.Info("User properly logged out from Norrora");
+				}
+			}
+			catch (Exception ex)
+			{
+				log.Error("Error occurred in logout handler: ", ex);
+			}
+		}
+
+		private bool IsNotHealthCheckMailBox(HttpContextBase context)
+		{
+			return new IsNotHealthCheckMailBox().requiresNorroraAuthentication(context);
+		}
+
+		private bool isLogoutRequest(System.Web.HttpContextBase context)
+        {
+            return context.Request.Url.ToString().Contains(ExchangeConnectorConstants.OWA_LOGOUT_URL);
+        }
+
+        private void loginHandler(object sender, EventArgs e)
+        {
+            try
+            {
+                NorroraExchangeLoginHandler ysleh = new NorroraExchangeLoginHandler();
+                HttpApplication app = (HttpApplication)sender;
+                HttpContextBase context = new HttpContextWrapper(app.Context);
+                setupLoggingContext(context);
+                ysleh.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
+
+                if (
+                    context.Request.RawUrl.ToLower().EndsWith("/owa/") ||
+                    context.Request.RawUrl.ToLower().Contains("rublonstate"))
+                {
+                    log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.OWA));
+                    log.DebugFormat("Handling owa url: {0}", context.Request.RawUrl.ToLower());
+                    ysleh.handle(context);
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error("Unexpected exception occurred", ex);
+            }
+        }
+
+        private INorroraEventHandler createNorroraEventHandler(HttpApplication app, HttpResponseBase response)
+        {
+            return new HttpModuleEventHandler() { response = response, application = app };
+        }
+
+        /// <summary>
+        /// Prepare debug log
+        /// </summary>
+        /// <param name="context">Http context</param>
+        protected virtual void setupLoggingContext(HttpContextBase context)
+        {
+            var userName = "Anonymous";
+            if (context.User != null && context.User.Identity != null)
+            {
+                if (string.IsNullOrWhiteSpace(context.User.Identity.Name))
+                    userName = "-EMPTY-";
+                else userName = context.User.Identity.Name;
+                userName += string.Format("({0}|{1})", context.User.Identity.IsAuthenticated, context.User.Identity.AuthenticationType);
+            }
+
+            if (context.Session != null)
+            {
+                userName += " (" + Id + ": " + context.Session.SessionID + "|" + context.User.Identity.AuthenticationType + ") ";
+            }
+            log4net.ThreadContext.Properties["user"] = userName;
+        }
+    }
+}
