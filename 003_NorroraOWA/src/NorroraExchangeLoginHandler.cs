@@ -6,7 +6,7 @@ using Norrora.IIS.Settings;
 using Norrora.IIS.User;
 using Norrora.IIS.Utils;
 using Norrora.Sdk.Core.Exception;
-using Norrora.Sdk.Core.Exception.APIException;
+using static Norrora.Sdk.Core.Exception.APIException;
 using Norrora.Sdk.TwoFactor;
 using System;
 using System.Collections.Generic;
