@@ -7,6 +7,8 @@ using Norrora.IIS.Settings;
 using Norrora.Sdk.TwoFactor;
 using System;
 
+[assembly: XmlConfigurator]
+
 namespace InstallTools
 {
     class Program

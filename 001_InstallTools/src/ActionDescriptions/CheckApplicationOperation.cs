@@ -1,4 +1,3 @@
-using Norrora.IIS.Core.Settings;
 using Norrora.IIS.MFA;
 using Norrora.IIS.Settings;
 using Norrora.Sdk.TwoFactor;
@@ -10,7 +9,6 @@ using log4net;
 using Norrora.Sdk.Core;
 using Norrora.Sdk.Core.Security.Signature;
 using Norrora.Sdk.Core.Web;
-using Norrora.Sdk.TwoFactor.Events;
 
 
 namespace InstallTools.ActionDescriptions
