@@ -44,6 +44,7 @@ namespace Security.Tests
                 RedirectStandardError = true
             };
             start.EnvironmentVariables["IIS_APPLICATIONHOST_CONFIG"] = Path.Combine(iis, "applicationHost.config");
+            start.EnvironmentVariables["WMI_INSTANCES_FILE"] = Path.Combine(iis, "wmi.xml");
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -151,6 +152,22 @@ namespace Security.Tests
             Assert.Equal(0, result.exitCode);
             var name = typeof(Norrora.OWA.OWAModule).Assembly.GetName();
             Assert.Contains($"name=Norrora.OWA, Version={name.Version}, Culture=neutral, PublicKeyToken=null", result.output);
+        }
+
+        [Fact]
+        public void ServerFeaturesAreCheckedAndListed()
+        {
+            File.WriteAllText(Path.Combine(iis, "wmi.xml"), "<instances><Win32_ServerFeature Name=\"Web Server (IIS)\" ID=\"2\" /><Win32_ServerFeature Name=\"Windows PowerShell\" ID=\"417\" /></instances>");
+            Assert.Equal(0, install("checkIIS").exitCode);
+            Assert.Equal(3, install("checkRDWeb").exitCode);
+            var result = install("listServerFeatures");
+            Assert.Equal(0, result.exitCode);
+            Assert.Contains("Web Server (IIS) ; 2", result.output);
+            Assert.Contains("Windows PowerShell ; 417", result.output);
+
+            File.WriteAllText(Path.Combine(iis, "wmi.xml"), "<instances><Win32_ServerFeature Name=\"Remote Desktop Web Access\" ID=\"134\" /></instances>");
+            Assert.Equal(3, install("checkIIS").exitCode);
+            Assert.Equal(0, install("checkRDWeb").exitCode);
         }
 
         [Fact]
