@@ -73,7 +73,7 @@ namespace Norrora.OWA
 
                 if (
                     context.Request.RawUrl.ToLower().EndsWith("/ecp/") ||
-                    context.Request.RawUrl.ToLower().Contains("rublonstate"))
+                    context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.ECP));
                     log.DebugFormat("Handling ecp url: {0}", context.Request.RawUrl.ToLower());

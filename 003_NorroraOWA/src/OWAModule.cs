@@ -78,7 +78,7 @@ namespace Norrora.OWA
 
                 if (
                     context.Request.RawUrl.ToLower().EndsWith("/owa/") ||
-                    context.Request.RawUrl.ToLower().Contains("rublonstate"))
+                    context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.OWA));
                     log.DebugFormat("Handling owa url: {0}", context.Request.RawUrl.ToLower());

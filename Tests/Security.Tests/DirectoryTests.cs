@@ -7,15 +7,8 @@ using Xunit;
 
 namespace Security.Tests
 {
-    public class DirectoryTests
+    public class DirectoryTests : RegistryTest
     {
-        static DirectoryTests()
-        {
-            var directory = Path.Combine(Path.GetTempPath(), "directory-" + Guid.NewGuid() + ".xml");
-            File.WriteAllText(directory, "<domain name=\"corp.example\"><user sam=\"alice\" upn=\"alice@corp.example\" email=\"alice@mail.example\" sid=\"S-1-5-21-1-2-3-1105\" /></domain>");
-            Environment.SetEnvironmentVariable("DIRECTORY_ACCOUNTS_FILE", directory);
-        }
-
         private static UserData get(string login, bool sendUPN)
         {
             return new ActiveDirectoryUserDataProvider

@@ -14,7 +14,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Points Mono's registry at a fresh folder before any test touches it.
+    /// Points Mono's registry and the directory stand-in at a fresh folder before any test uses them.
     /// </summary>
     public abstract class RegistryTest
     {
@@ -22,7 +22,11 @@ namespace Security.Tests
 
         static RegistryTest()
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid()));
+            var folder = Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", folder);
+            File.WriteAllText(Path.Combine(folder, "directory.xml"), "<domain name=\"corp.example\"><user sam=\"alice\" upn=\"alice@corp.example\" email=\"alice@mail.example\" sid=\"S-1-5-21-1-2-3-1105\" /></domain>");
+            Environment.SetEnvironmentVariable("DIRECTORY_ACCOUNTS_FILE", Path.Combine(folder, "directory.xml"));
         }
 
         protected static void writeSettings(string key, params object[] namesAndValues)

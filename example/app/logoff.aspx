@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body>Signed out of <%= Request.ApplicationPath %></body></html>
