@@ -13,11 +13,8 @@ namespace Microsoft.Web.Administration
 {
     public enum ObjectState
     {
-        Starting,
         Started,
-        Stopping,
-        Stopped,
-        Unknown
+        Stopped
     }
 
     public class ServerManager

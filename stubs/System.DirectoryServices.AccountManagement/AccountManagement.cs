@@ -11,19 +11,13 @@ namespace System.DirectoryServices.AccountManagement
 {
     public enum ContextType
     {
-        Machine,
-        Domain,
-        ApplicationDirectory
+        Domain
     }
 
     public enum IdentityType
     {
         SamAccountName,
-        Name,
-        UserPrincipalName,
-        DistinguishedName,
-        Sid,
-        Guid
+        UserPrincipalName
     }
 
     public class PrincipalContext : IDisposable
