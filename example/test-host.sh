@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 jar=$(mktemp)
-fail() { echo "FAILED: $1"; exit 1; }
+fail() { echo "FAILED: $1"; tail -n 20 /tmp/security-example/*.log; exit 1; }
 get() { curl -s -o /dev/null -w '%{http_code} %{redirect_url}\n' -u 'CORP\alice:pw' "$@"; }
 
 example/start.sh > /dev/null
