@@ -35,8 +35,8 @@ namespace Norrora.Sdk.TwoFactor
 
         public INorroraLogger Logger { get; set; }
 
-        internal string ApiUrl { get; }
-        internal IWebProxy Proxy { get; }
+        private readonly string apiUrl;
+        private readonly IWebProxy proxy;
         private readonly string systemToken;
         private readonly string secretKey;
 
@@ -53,13 +53,13 @@ namespace Norrora.Sdk.TwoFactor
             }
             this.systemToken = systemToken;
             this.secretKey = secretKey;
-            ApiUrl = apiUrl.TrimEnd('/');
+            this.apiUrl = apiUrl.TrimEnd('/');
             if (!string.IsNullOrEmpty(proxyHost))
             {
-                Proxy = new WebProxy(proxyHost, proxyPort);
+                proxy = new WebProxy(proxyHost, proxyPort);
                 if (!string.IsNullOrEmpty(proxyUser))
                 {
-                    Proxy.Credentials = new NetworkCredential(proxyUser, proxyPassword);
+                    proxy.Credentials = new NetworkCredential(proxyUser, proxyPassword);
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace Norrora.Sdk.TwoFactor
         internal JToken post(string path, JObject body, string token, string key)
         {
             body["systemToken"] = token;
-            return ApiRequest.post(ApiUrl + path, body, key, Proxy, Logger);
+            return ApiRequest.post(apiUrl + path, body, key, proxy, Logger);
         }
 
         public string Auth(AuthenticationParameters parameters)
