@@ -17,16 +17,16 @@ for app in owa ecp; do
     [ "$(get -c "$jar" "$callback")" = "302 http://127.0.0.1:8080/$app/" ] || fail "$app: callback did not redirect back"
     grep -q norroraExchange "$jar" || fail "$app: callback set no cookie"
     [ "$(get -b "$jar" http://127.0.0.1:8080/$app/)" = "200 " ] || fail "$app: cookie not accepted"
-    curl -s -D - -o /dev/null -b "$jar" -u 'CORP\alice:pw' http://127.0.0.1:8080/$app/$logoff | grep -q 'norroraExchange=; path=/; expires=' || fail "$app: sign-out kept the cookie"
+    [[ $(curl -s -D - -o /dev/null -b "$jar" -u 'CORP\alice:pw' http://127.0.0.1:8080/$app/$logoff) = *'norroraExchange=; path=/; expires='* ]] || fail "$app: sign-out kept the cookie"
     echo "$app: second factor and sign-out work"
 done
-curl -s -u 'CORP\alice:pw' 'http://127.0.0.1:8080/owa/?norroraState=cancel' | grep -q 'Error ID' || fail "cancel showed no error page"
+[[ $(curl -s -u 'CORP\alice:pw' 'http://127.0.0.1:8080/owa/?norroraState=cancel') = *'Error ID'* ]] || fail "cancel showed no error page"
 [ "$(get -H 'X-Requested-With: XMLHttpRequest' http://127.0.0.1:8080/owa/)" = "403 " ] || fail "XHR request was not blocked"
 
 NO_API=1 example/start.sh > /dev/null
-curl -s -D - -u 'CORP\alice:pw' http://127.0.0.1:8080/owa/ | grep -q 'Set-Cookie: norroraExchange=.' || fail "bypass did not let the user in"
+[[ $(curl -s -D - -o /dev/null -u 'CORP\alice:pw' http://127.0.0.1:8080/owa/) = *'Set-Cookie: norroraExchange='[^\;]* ]] || fail "bypass did not let the user in"
 FAILMODE=deny NO_API=1 example/start.sh > /dev/null
-curl -s -u 'CORP\alice:pw' http://127.0.0.1:8080/owa/ | grep -q 'Error ID' || fail "deny did not show the error page"
+[[ $(curl -s -u 'CORP\alice:pw' http://127.0.0.1:8080/owa/) = *'Error ID'* ]] || fail "deny did not show the error page"
 echo "fail modes work"
 pkill -f fastcgi-mono-server4
 kill "$(cat /tmp/security-example/nginx.pid)"
