@@ -54,9 +54,7 @@ namespace InstallTools
             var site = serverManager.Sites.AsEnumerable().Where(x => x.Name == "Default Web Site").FirstOrDefault();
             if (site != null)
             {
-                // Paths are lowercased before the comparison but applicationName is not. A name
-                // with capital letters therefore never matches.
-                Application app = site.Applications.Where(x => x.Path.ToLower().Trim() == "/" + applicationName).FirstOrDefault();
+                Application app = site.Applications.Where(x => x.Path.ToLower().Trim() == "/" + applicationName.ToLower()).FirstOrDefault();
                 if (app != null)
                 {
                     return app;

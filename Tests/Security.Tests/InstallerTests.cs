@@ -102,7 +102,7 @@ namespace Security.Tests
         [Fact]
         public void CheckForAppInIISAnswersByExitCode()
         {
-            Assert.Equal(0, install("checkForAppInIIS", "-w", "ecp").exitCode);
+            Assert.Equal(0, install("checkForAppInIIS", "-w", "ECP").exitCode);
             Assert.Equal(3, install("checkForAppInIIS", "-w", "rdweb").exitCode);
         }
 
