@@ -48,12 +48,9 @@ namespace Norrora.IIS.Settings
 
         public int ProxyMode { get; set; }
 
-        /// <summary>
-        /// Modules is passed to the format but has no placeholder, so it is never printed.
-        /// </summary>
         public override string ToString()
         {
-            return string.Format("Block when auth fails: {0},  api Url: {1},system token {2}, debug Norrora requests {3}, sendUPN: {4}, maxRequestTimeout: {5}ms"
+            return string.Format("Block when auth fails: {0},  api Url: {1},system token {2}, debug Norrora requests {3}, sendUPN: {4}, maxRequestTimeout: {5}ms, modules: {6}"
                 , BlockWhenAuthenticationFails, ApiUrl ?? "null", SystemToken ?? "null", DebugNorroraRequests, SendUPNAsUserName, MaxWaitTimeForNorroraAuthenticationMs, Modules).ToString();
         }
 
