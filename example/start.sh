@@ -6,9 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 run=/tmp/security-example
 up() { (echo > /dev/tcp/127.0.0.1/$1) 2> /dev/null; }
-pkill -f "NorroraApi.exe 8090" || true
-pkill -f fastcgi-mono-server4 || true
-[ -f $run/nginx.pid ] && kill "$(cat $run/nginx.pid)" || true
+for p in $run/*.pid; do [ -f $p ] && kill "$(cat $p)" || true; done
 for i in {1..150}; do up 8080 || up 8090 || up 9000 || break; sleep 0.2; done
 rm -rf $run && mkdir -p $run
 dotnet build Security.sln -nologo -v q
@@ -26,8 +24,10 @@ mono 001_InstallTools/bin/Debug/net48/InstallTools.exe secretSessionKey -o gener
 
 if [ "${NO_API:-}" != 1 ]; then
     nohup mono stubs/NorroraApi/bin/Debug/net48/NorroraApi.exe 8090 TOKEN KEY > $run/api.log 2>&1 &
+    echo $! > $run/api.pid
 fi
 nohup fastcgi-mono-server4 --applications=/owa:$PWD/example/app,/ecp:$PWD/example/app --socket=tcp:127.0.0.1:9000 > $run/host.log 2>&1 &
+echo $! > $run/host.pid
 nginx -c "$PWD/example/nginx.conf"
 for i in {1..150}; do up 8080 && up 9000 && { [ "${NO_API:-}" = 1 ] || up 8090; } && break; sleep 0.2; done
 echo "Started: http://127.0.0.1:8080/owa/ and http://127.0.0.1:8080/ecp/ (logs in $run)"
