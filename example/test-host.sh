@@ -28,4 +28,4 @@ NO_API=1 example/start.sh > /dev/null
 FAILMODE=deny NO_API=1 example/start.sh > /dev/null
 [[ $(curl -s -u 'CORP\alice:pw' http://127.0.0.1:8080/owa/) = *'Error ID'* ]] || fail "deny did not show the error page"
 echo "fail modes work"
-for p in /tmp/security-example/*.pid; do kill "$(cat $p)" && rm $p; done
+for p in /tmp/security-example/*.pid; do kill "$(cat $p)" && rm -f $p; done
