@@ -76,7 +76,7 @@ namespace Norrora.OWA
                     context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.ECP));
-                    log.DebugFormat("Handling ecp url: {0}", context.Request.RawUrl.ToLower());
+                    log.DebugFormat("Handling ecp url: {0}", Norrora.IIS.Utils.NorroraCallbackUrlParams.removeFrom(context.Request.Url));
                     ysleh.handle(context);
                 }
 			}

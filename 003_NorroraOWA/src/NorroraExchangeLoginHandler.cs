@@ -109,7 +109,7 @@ namespace Norrora.OWA
                     {
                         // This is Norrora callback
                         norroraCallback.Call();
-                        log.Debug($"Context URL {context.Request.Url}");
+                        log.Debug($"Context URL {NorroraCallbackUrlParams.removeFrom(context.Request.Url)}");
                         var requestedUrlAfterRedirect = NorroraCallbackUrlParams.removeFrom(context.Request.Url);
                         log.Debug($"Requested URL {requestedUrlAfterRedirect}. Check for redirect after callback");
 

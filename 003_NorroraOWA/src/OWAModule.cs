@@ -81,7 +81,7 @@ namespace Norrora.OWA
                     context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.OWA));
-                    log.DebugFormat("Handling owa url: {0}", context.Request.RawUrl.ToLower());
+                    log.DebugFormat("Handling owa url: {0}", Norrora.IIS.Utils.NorroraCallbackUrlParams.removeFrom(context.Request.Url));
                     ysleh.handle(context);
                 }
             }

@@ -70,6 +70,8 @@ namespace Security.Tests
         [Fact]
         public void SecondFactorCompletesThroughPromptAndCallback()
         {
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
             foreach (var app in new[] { ExchangeAppType.OWA, ExchangeAppType.ECP })
             {
                 var home = app == ExchangeAppType.OWA ? "http://mail.example/owa/" : "http://mail.example/ecp/";
@@ -83,6 +85,8 @@ namespace Security.Tests
                 Assert.Equal(("back", home), (back.Event, back.Value));
                 var cookie = context.Response.Cookies["norroraExchange"];
                 Assert.True(cookie.Secure && cookie.HttpOnly);
+                var token = HttpUtility.ParseQueryString(new Uri(callbackUrl).Query)["norroraToken"];
+                Assert.DoesNotContain(log.GetEvents(), x => x.RenderedMessage.Contains(token));
 
                 Assert.Null(handle(home, cookie: cookie, app: app).recorder.Event);
                 Assert.Equal("prompt", handle(home, "CORP\\bob", cookie, app).recorder.Event);

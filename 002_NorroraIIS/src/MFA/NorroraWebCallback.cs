@@ -74,9 +74,8 @@ namespace Norrora.IIS.MFA
 
         public override void Call()
         {
-            // Writes the raw access token to the debug log before the base class handles the
-            // callback.
-            log.DebugFormat("Handling Norrora callback, access token: {0}", GetAccessToken());
+            // The access token is a credential, so only the state goes to the debug log.
+            log.DebugFormat("Handling Norrora callback, norroraState: {0}", GetState());
             base.Call();
         }
     }
