@@ -43,9 +43,25 @@ namespace Norrora.IIS.Token
 
         private string computeMAC(string cleanInput)
         {
-            HMACSHA256 hmac = new HMACSHA256(keyInBytes);
-            byte[] hashMessage = stringToBytesArray(cleanInput);
-            return bytesToBase64String(hmac.ComputeHash(hashMessage));
+            using (HMACSHA256 hmac = new HMACSHA256(keyInBytes))
+            {
+                byte[] hashMessage = stringToBytesArray(cleanInput);
+                return bytesToBase64String(hmac.ComputeHash(hashMessage));
+            }
+        }
+
+        /// <summary>
+        /// Compares every character whatever the first difference, so the time taken does not tell
+        /// how much of a signature matches.
+        /// </summary>
+        private static bool fixedTimeEquals(string left, string right)
+        {
+            int difference = left.Length ^ right.Length;
+            for (int i = 0; i < left.Length && i < right.Length; i++)
+            {
+                difference |= left[i] ^ right[i];
+            }
+            return difference == 0;
         }
 
         private string bytesToBase64String(byte[] vs)
@@ -83,8 +99,7 @@ namespace Norrora.IIS.Token
             var second = separated[1];
             var third = separated[2];
 
-            // Plain string comparison of base64 MACs.
-            if (computeMAC(first + Delimiter + second) != third)
+            if (!fixedTimeEquals(computeMAC(first + Delimiter + second), third))
             {
                 throw new Norrora.RDWeb.IIS.Token.InvalidToken("Token content and signature does not match");
             }
