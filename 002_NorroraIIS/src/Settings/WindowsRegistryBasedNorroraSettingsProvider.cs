@@ -49,6 +49,7 @@ namespace Norrora.IIS.Settings
                     result.DebugNorroraRequests = parseDebugNorroraRequest(keyHandle.GetValue("DebugRequests", "").ToString());
                     result.SendUPNAsUserName = getSendUPNAsUsernameSetting(keyHandle);
                     result.AuthCookieLifeDurationSec = getCookieLifeDuration(keyHandle, result.AuthCookieLifeDurationSec);
+                    result.MaxWaitTimeForNorroraAuthenticationMs = getMaxRequestTimeout(keyHandle, result.MaxWaitTimeForNorroraAuthenticationMs);
                     result.SessionSecretKey = getSecretSessionKey(keyHandle);
                     result.Modules = keyHandle.GetValue("Modules", "owa,ecp").ToString();
                     // The unboxing casts need DWORD values; a string value throws an
