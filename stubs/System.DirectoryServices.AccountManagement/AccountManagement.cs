@@ -36,7 +36,7 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
-    public class UserPrincipal
+    public class UserPrincipal : IDisposable
     {
         private readonly XElement user;
 
@@ -67,6 +67,10 @@ namespace System.DirectoryServices.AccountManagement
         public override string ToString()
         {
             return SamAccountName;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

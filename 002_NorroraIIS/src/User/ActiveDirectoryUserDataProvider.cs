@@ -40,7 +40,8 @@ namespace Norrora.IIS.User
             }
 
             /// <summary>
-            /// Returns null when no account matches; the context is disposed before returning.
+            /// Returns null when no account matches; the context and the principal are disposed before
+            /// returning.
             /// </summary>
             public virtual ADUserData findUserPrincipal(string name, IdentityType identityType)
             {
@@ -48,20 +49,22 @@ namespace Norrora.IIS.User
                 using (var context = createPrincipalContext())
                 {
                     log.DebugFormat("Searching in context {0}", context);
-                    var user = UserPrincipal.FindByIdentity(context, identityType, name);
-                    log.DebugFormat("Found {0}", user);
-                    if (user == null)
+                    using (var user = UserPrincipal.FindByIdentity(context, identityType, name))
                     {
-                        return null;
+                        log.DebugFormat("Found {0}", user);
+                        if (user == null)
+                        {
+                            return null;
+                        }
+                        return new ADUserData
+                        {
+                            UPN = user.UserPrincipalName,
+                            SamAccountName = user.SamAccountName,
+                            Email = user.EmailAddress,
+                            SID = user.Sid.Value,
+                            Domain = context.Name
+                        };
                     }
-                    return new ADUserData
-                    {
-                        UPN = user.UserPrincipalName,
-                        SamAccountName = user.SamAccountName,
-                        Email = user.EmailAddress,
-                        SID = user.Sid.Value,
-                        Domain = context.Name
-                    };
                 }
             }
         }
