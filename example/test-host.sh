@@ -12,6 +12,7 @@ for app in owa ecp; do
     logoff=$([ $app = owa ] && echo logoff.owa || echo logoff.aspx)
     read -r code prompt < <(get http://127.0.0.1:8080/$app/)
     [[ $code = 302 && $prompt = http://127.0.0.1:8090/prompt/* ]] || fail "$app: no redirect to the prompt ($code $prompt)"
+    [[ $(get "http://127.0.0.1:8080/$app/?bO=1") = "302 http://127.0.0.1:8090/prompt/"* ]] || fail "$app: a query string skipped the prompt"
     callback=$(curl -s -o /dev/null -w '%{redirect_url}' "$prompt")
     [[ $callback = http://127.0.0.1:8080/$app/?norroraToken=*\&norroraState=ok ]] || fail "$app: prompt answered $callback"
     [ "$(get -c "$jar" "$callback")" = "302 http://127.0.0.1:8080/$app/" ] || fail "$app: callback did not redirect back"

@@ -72,7 +72,7 @@ namespace Norrora.OWA
 				ysleh.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
 
                 if (
-                    context.Request.RawUrl.ToLower().EndsWith("/ecp/") ||
+                    context.Request.Path.ToLower().EndsWith("/ecp/") ||
                     context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.ECP));
@@ -108,7 +108,7 @@ namespace Norrora.OWA
 
             if (context.Session != null)
             {
-                userName += " (" + Id + ": " + context.Session.SessionID + "|" + context.User.Identity.AuthenticationType + ") ";
+                userName += " (" + Id + ": " + context.Session.SessionID + "|" + context.User?.Identity?.AuthenticationType + ") ";
             }
             log4net.ThreadContext.Properties["user"] = userName;
         }

@@ -77,7 +77,7 @@ namespace Norrora.OWA
                 ysleh.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
 
                 if (
-                    context.Request.RawUrl.ToLower().EndsWith("/owa/") ||
+                    context.Request.Path.ToLower().EndsWith("/owa/") ||
                     context.Request.RawUrl.ToLower().Contains("norrorastate"))
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.OWA));
@@ -113,7 +113,7 @@ namespace Norrora.OWA
 
             if (context.Session != null)
             {
-                userName += " (" + Id + ": " + context.Session.SessionID + "|" + context.User.Identity.AuthenticationType + ") ";
+                userName += " (" + Id + ": " + context.Session.SessionID + "|" + context.User?.Identity?.AuthenticationType + ") ";
             }
             log4net.ThreadContext.Properties["user"] = userName;
         }
