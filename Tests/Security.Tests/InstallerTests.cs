@@ -128,7 +128,7 @@ namespace Security.Tests
             Assert.Equal(0, result.exitCode);
             Assert.Contains("App pool MSExchangeOWAAppPool recycled, its state: Started", result.output);
             result = install("appPool", "-o", "recycle", "-n", "Missing");
-            Assert.Equal(0, result.exitCode);
+            Assert.Equal(3, result.exitCode);
             Assert.Contains("Can not find app pool with name Missing", result.output);
         }
 

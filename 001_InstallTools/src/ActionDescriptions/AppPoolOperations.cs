@@ -29,11 +29,11 @@ namespace InstallTools.ActionDescriptions
 
                 ApplicationPool ap = serverManager.ApplicationPools[AppPoolName];
 
-                // A missing pool is only logged, and the process still exits with EXIT_TRUE (0).
+                // A missing pool is logged, and the process exits with EXIT_FALSE (3).
                 if (ap != null)
                 {
 
-                    // Operations other than "recycle" are silently ignored and also exit with 0.
+                    // Operations other than "recycle" are rejected and also exit with EXIT_FALSE.
                     if (OperationType.ToLower() == "recycle")
                     {
                         // Recycle app pool
@@ -43,11 +43,16 @@ namespace InstallTools.ActionDescriptions
                         ObjectState state = ap.Recycle();
                         log.InfoFormat("App pool {0} recycled, its state: {1}...", AppPoolName, state);
                     }
+                    else
+                    {
+                        throw new Exception("invalid operation type: " + OperationType);
+                    }
 
                 }
                 else
                 {
                     log.ErrorFormat("Can not find app pool with name {0}", AppPoolName);
+                    Environment.Exit(ExitCodes.EXIT_FALSE);
                 }
 
                 Environment.Exit(ExitCodes.EXIT_TRUE);
