@@ -36,9 +36,9 @@ public class SecretSessionKeyOperations
         catch (Exception ex)
         {
             // Any failure, including registry access errors, is logged and ends the process with
-            // EXIT_FALSE (3).
+            // EXIT_ERROR (1).
             log.Error("Operation failed.", ex);
-            Environment.Exit(ExitCodes.EXIT_FALSE);
+            Environment.Exit(ExitCodes.EXIT_ERROR);
         }
     }
 
