@@ -20,24 +20,34 @@ namespace InstallTools
 
         public void listAllToLog()
         {
-            ManagementClass managementClass = new ManagementClass(new ManagementPath("Win32_ServerFeature"));
-
-            foreach (ManagementObject managementObject in managementClass.GetInstances())
+            using (ManagementClass managementClass = new ManagementClass(new ManagementPath("Win32_ServerFeature")))
+            using (ManagementObjectCollection instances = managementClass.GetInstances())
             {
-                log.InfoFormat("Instance (name ; id): {0} ; {1}", managementObject.GetPropertyValue("Name").ToString(), managementObject.GetPropertyValue("ID"));
+                foreach (ManagementObject managementObject in instances)
+                {
+                    using (managementObject)
+                    {
+                        log.InfoFormat("Instance (name ; id): {0} ; {1}", managementObject.GetPropertyValue("Name").ToString(), managementObject.GetPropertyValue("ID"));
+                    }
+                }
             }
         }
 
         public Boolean has(uint featureId)
         {
-            ManagementClass managementClass = new ManagementClass(new ManagementPath("Win32_ServerFeature"));
-
-            foreach (ManagementObject managementObject in managementClass.GetInstances())
+            using (ManagementClass managementClass = new ManagementClass(new ManagementPath("Win32_ServerFeature")))
+            using (ManagementObjectCollection instances = managementClass.GetInstances())
             {
-                // Every instance is scanned. A missing ID property would throw a
-                // NullReferenceException here.
-                if(uint.Parse(managementObject.GetPropertyValue("ID").ToString())  == featureId){
-                    return true;
+                foreach (ManagementObject managementObject in instances)
+                {
+                    using (managementObject)
+                    {
+                        // Every instance is scanned. A missing ID property would throw a
+                        // NullReferenceException here.
+                        if(uint.Parse(managementObject.GetPropertyValue("ID").ToString())  == featureId){
+                            return true;
+                        }
+                    }
                 }
             }
             return false;

@@ -20,7 +20,7 @@ namespace System.Management
         public string Path { get; }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string className;
 
@@ -32,6 +32,10 @@ namespace System.Management
         public ManagementObjectCollection GetInstances()
         {
             return new ManagementObjectCollection(className);
+        }
+
+        public void Dispose()
+        {
         }
     }
 
@@ -53,7 +57,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly string className;
 
@@ -69,9 +73,13 @@ namespace System.Management
                 .Where(x => string.Equals(x.Name.LocalName, className, StringComparison.OrdinalIgnoreCase))
                 .Select(x => new ManagementObject(x)).GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly XElement instance;
 
@@ -83,6 +91,10 @@ namespace System.Management
         public object GetPropertyValue(string propertyName)
         {
             return (string)instance.Attribute(propertyName);
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
