@@ -65,11 +65,11 @@ namespace Norrora.OWA
         {
             try
             {
-                NorroraExchangeLoginHandler ysleh = new NorroraExchangeLoginHandler(Norrora.OWA.HttpContext.ExchangeAppType.ECP);
+                NorroraExchangeLoginHandler norroraExchangeLoginHandler = new NorroraExchangeLoginHandler(Norrora.OWA.HttpContext.ExchangeAppType.ECP);
                 HttpApplication app = (HttpApplication)sender;
                 HttpContextBase context = new HttpContextWrapper(app.Context);
                 setupLoggingContext(context);
-				ysleh.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
+				norroraExchangeLoginHandler.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
 
                 if (
                     context.Request.Path.ToLower().EndsWith("/ecp/") ||
@@ -77,7 +77,7 @@ namespace Norrora.OWA
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.ECP));
                     log.DebugFormat("Handling ecp url: {0}", Norrora.IIS.Utils.NorroraCallbackUrlParams.removeFrom(context.Request.Url));
-                    ysleh.handle(context);
+                    norroraExchangeLoginHandler.handle(context);
                 }
 			}
 			catch (Exception ex)

@@ -70,11 +70,11 @@ namespace Norrora.OWA
         {
             try
             {
-                NorroraExchangeLoginHandler ysleh = new NorroraExchangeLoginHandler();
+                NorroraExchangeLoginHandler norroraExchangeLoginHandler = new NorroraExchangeLoginHandler();
                 HttpApplication app = (HttpApplication)sender;
                 HttpContextBase context = new HttpContextWrapper(app.Context);
                 setupLoggingContext(context);
-                ysleh.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
+                norroraExchangeLoginHandler.NorroraEventHandler = createNorroraEventHandler(app, context.Response);
 
                 if (
                     context.Request.Path.ToLower().EndsWith("/owa/") ||
@@ -82,7 +82,7 @@ namespace Norrora.OWA
                 {
                     log.Debug(string.Format("AppType: {0}", Norrora.OWA.HttpContext.ExchangeAppType.OWA));
                     log.DebugFormat("Handling owa url: {0}", Norrora.IIS.Utils.NorroraCallbackUrlParams.removeFrom(context.Request.Url));
-                    ysleh.handle(context);
+                    norroraExchangeLoginHandler.handle(context);
                 }
             }
             catch (Exception ex)
