@@ -60,7 +60,6 @@ namespace Norrora.IIS.MFA
             {
                 log.Debug("Logging off from Norrora! The following error occurred while checking cookie content: ", ex);
                 this.logOutFromNorrora();
-                this.logOutFromNorrora();
             }
             catch (Exception ex)
             {
