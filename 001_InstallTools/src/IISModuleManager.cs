@@ -80,25 +80,24 @@ namespace InstallTools
             }
         }
 
-        public void setModule(string moduleName, string moduleDll, string IHttpType)
+        public void setModule(string moduleName, string moduleDll, string moduleType)
         {
             ConfigurationElementCollection collection = getApplicationForModules().GetWebConfiguration().GetSection("system.webServer/modules").GetCollection();
             var element = getOrCreateModuleElement(moduleName, collection);
-            element["type"] = generateTypeInfo(moduleDll, IHttpType);
+            element["type"] = generateTypeInfo(moduleDll, moduleType);
             // An empty preCondition lets the module run for every request, not only managed ones.
             element["preCondition"] = "";
             serverManager.CommitChanges();
         }
 
-        private string generateTypeInfo(string moduleDll, string IHttpType)
+        private string generateTypeInfo(string moduleDll, string moduleType)
         {
             string name = this.ModuleInfoDetector.GetName(moduleDll);
             string version = this.ModuleInfoDetector.GetVersion(moduleDll);
             string culture = this.ModuleInfoDetector.GetCulture(moduleDll);
             string pkt = this.ModuleInfoDetector.GetPublicKeyToken(moduleDll);
 
-            string typeString = IHttpType + ", " + name + ", Version=" + version + ", Culture=" + culture + ", PublicKeyToken=" + pkt;
-            return typeString;
+            return moduleType + ", " + name + ", Version=" + version + ", Culture=" + culture + ", PublicKeyToken=" + pkt;
         }
 
         private static ConfigurationElement getModule(string moduleName, ConfigurationElementCollection modulesCollection)
@@ -128,10 +127,10 @@ namespace InstallTools
                 }
             }
             log.InfoFormat("Module {0} does not exists, creating it", moduleName);
-            ConfigurationElement ele2 = modulesCollection.CreateElement("add");
-            ele2["name"] = moduleName;
-            modulesCollection.Add(ele2);
-            return ele2;
+            ConfigurationElement newElement = modulesCollection.CreateElement("add");
+            newElement["name"] = moduleName;
+            modulesCollection.Add(newElement);
+            return newElement;
         }
     }
 }

@@ -63,14 +63,13 @@ namespace InstallTools
                     
                     // Any failMode other than exactly "bypass", including "Bypass", is sent as
                     // "False".
-                    bool failOptBool = options.FailMode == "bypass" ? true : false;
+                    bool failOptBool = options.FailMode == "bypass";
 
                     owaOpt.PerformAppInitRequestToCore(options.SystemToken, options.SecretKey, failOptBool.ToString(), options.API);
                 }
 
                 log.Info("Norrora http module added properly");
-                // The process ends here with exit code 0 (EXIT_OK).
-                Environment.Exit(0);
+                Environment.Exit(ExitCodes.EXIT_OK);
             }
             catch (Exception e)
             {
@@ -88,7 +87,7 @@ namespace InstallTools
                 manager.removeModule(removeOptions.ModuleName);
                 log.Info("Norrora http module removed properly");
 
-                Environment.Exit(0);
+                Environment.Exit(ExitCodes.EXIT_OK);
             }
             catch (Exception e)
             {
