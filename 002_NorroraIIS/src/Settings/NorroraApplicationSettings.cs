@@ -51,7 +51,7 @@ namespace Norrora.IIS.Settings
         public override string ToString()
         {
             return string.Format("Block when auth fails: {0},  api Url: {1},system token {2}, debug Norrora requests {3}, sendUPN: {4}, maxRequestTimeout: {5}ms, modules: {6}"
-                , BlockWhenAuthenticationFails, ApiUrl ?? "null", SystemToken ?? "null", DebugNorroraRequests, SendUPNAsUserName, MaxWaitTimeForNorroraAuthenticationMs, Modules).ToString();
+                , BlockWhenAuthenticationFails, ApiUrl ?? "null", SystemToken ?? "null", DebugNorroraRequests, SendUPNAsUserName, MaxWaitTimeForNorroraAuthenticationMs, Modules);
         }
 
     }

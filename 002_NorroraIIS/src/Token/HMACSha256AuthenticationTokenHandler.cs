@@ -64,9 +64,9 @@ namespace Norrora.IIS.Token
             return difference == 0;
         }
 
-        private string bytesToBase64String(byte[] vs)
+        private string bytesToBase64String(byte[] bytes)
         {
-            return Convert.ToBase64String(vs);
+            return Convert.ToBase64String(bytes);
         }
 
         private static byte[] stringToBytesArray(string cleanCookieValue)
@@ -95,20 +95,20 @@ namespace Norrora.IIS.Token
             }
 
 
-            var first = separated[0];
-            var second = separated[1];
-            var third = separated[2];
+            var payloadInBase64 = separated[0];
+            var timestamp = separated[1];
+            var mac = separated[2];
 
-            if (!fixedTimeEquals(computeMAC(first + Delimiter + second), third))
+            if (!fixedTimeEquals(computeMAC(payloadInBase64 + Delimiter + timestamp), mac))
             {
                 throw new Norrora.RDWeb.IIS.Token.InvalidToken("Token content and signature does not match");
             }
 
-            if (!TokenLifeTimeManager.isValid(second))
+            if (!TokenLifeTimeManager.isValid(timestamp))
             {
                 throw new ExpiredToken();
             }
-            return Encoding.UTF8.GetString(Convert.FromBase64String(first));
+            return Encoding.UTF8.GetString(Convert.FromBase64String(payloadInBase64));
         }
 
     }

@@ -13,8 +13,7 @@ namespace Norrora.IIS.Token
         /// </summary>
         /// <param name="tokenInput">an authentication token. String must not be empty</param>
         /// <exception cref="ArgumentException">When tokenInput is null, empty or blank.</exception>
-        /// <exception cref="TamperedException">When someone tampered with tokenInput.</exception>
-        /// <exception cref="InvalidTokenException">When signature check has failed or input string has illegal format.</exception>
+        /// <exception cref="Norrora.RDWeb.IIS.Token.InvalidToken">When signature check has failed or input string has illegal format.</exception>
         /// <exception cref="ExpiredToken">When TokenLifeTimeManager manager has passed token as expired.</exception>
         string getPayload(String tokenInput);
 
