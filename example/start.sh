@@ -10,7 +10,7 @@ for p in $run/*.pid; do [ -f $p ] && kill "$(cat $p)" || true; done
 for i in {1..150}; do up 8080 || up 8090 || up 9000 || break; sleep 0.2; done
 rm -rf $run && mkdir -p $run
 dotnet build Security.sln -nologo -v q
-mkdir -p example/app/bin && cp 003_NorroraOWA/bin/Debug/net48/*.dll example/app/bin/
+mkdir -p example/app/bin && cp Norrora.OWA/bin/Debug/net48/*.dll example/app/bin/
 
 export MONO_REGISTRY_PATH=$run/registry
 export DIRECTORY_ACCOUNTS_FILE=$PWD/stubs/System.DirectoryServices.AccountManagement/directory.xml
@@ -20,7 +20,7 @@ k.SetValue(\"SystemToken\", \"TOKEN\"); k.SetValue(\"SecretKey\", \"KEY\");
 k.SetValue(\"NorroraApiServer\", \"http://127.0.0.1:8090\"); k.SetValue(\"FailMode\", \"${FAILMODE:-bypass}\");
 k.SetValue(\"Modules\", \"owa,ecp\"); k.SetValue(\"DebugRequests\", \"true\");
 k.SetValue(\"logConfigurationFile\", \"$PWD/example/log4net.config\"); k.Close();"
-mono 001_InstallTools/bin/Debug/net48/InstallTools.exe secretSessionKey -o generate -r 'SOFTWARE\Norrora\OWA' -n secretSessionKey
+mono InstallTools/bin/Debug/net48/InstallTools.exe secretSessionKey -o generate -r 'SOFTWARE\Norrora\OWA' -n secretSessionKey
 
 if [ "${NO_API:-}" != 1 ]; then
     nohup mono stubs/NorroraApi/bin/Debug/net48/NorroraApi.exe 8090 TOKEN KEY > $run/api.log 2>&1 &

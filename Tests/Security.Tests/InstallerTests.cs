@@ -36,7 +36,7 @@ namespace Security.Tests
         protected (int exitCode, string output) install(params string[] args)
         {
             var configuration = new DirectoryInfo(bin).Parent.Name;
-            var exe = Path.Combine(root, "001_InstallTools/bin", configuration, "net48/InstallTools.exe");
+            var exe = Path.Combine(root, "InstallTools/bin", configuration, "net48/InstallTools.exe");
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(x => "\"" + x + "\"")))
             {
                 UseShellExecute = false,
